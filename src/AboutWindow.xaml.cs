@@ -30,7 +30,7 @@ public partial class AboutWindow : Window
 
         // A missing, unreadable or malformed config file yields default settings rather than an
         // exception.
-        _settings = LoadSettings();
+        _settings = LoadSettings(_configPath);
         AdvancedModeCheckBox.IsChecked = _settings.EnableAdvancedMode;
         _isInitializing = false;
 
@@ -42,16 +42,19 @@ public partial class AboutWindow : Window
         ServersDataGrid.ItemsSource = _settings.ServerList;
     }
 
-    private Settings LoadSettings()
+    /// <summary>
+    /// Also used by MainWindow, which reads the same config file.
+    /// </summary>
+    internal static Settings LoadSettings(string configPath)
     {
         try
         {
             // Any deserialization or IO failure is logged and falls through to a fresh Settings
             // instance.
-            if (File.Exists(_configPath))
+            if (File.Exists(configPath))
             {
                 var serializer = new XmlSerializer(typeof(Settings));
-                using var stream = new FileStream(_configPath, FileMode.Open);
+                using var stream = new FileStream(configPath, FileMode.Open);
                 return (Settings)serializer.Deserialize(stream)!;
             }
         }
@@ -67,13 +70,13 @@ public partial class AboutWindow : Window
     /// FileMode.Create truncates the existing file, so a failure partway through serializing can
     /// leave the config incomplete; errors are only logged.
     /// </summary>
-    private void SaveSettings()
+    internal static void SaveSettings(string configPath, Settings settings)
     {
         try
         {
             var serializer = new XmlSerializer(typeof(Settings));
-            using var stream = new FileStream(_configPath, FileMode.Create);
-            serializer.Serialize(stream, _settings);
+            using var stream = new FileStream(configPath, FileMode.Create);
+            serializer.Serialize(stream, settings);
         }
         catch (Exception ex)
         {
@@ -125,7 +128,7 @@ public partial class AboutWindow : Window
         }
 
         // Saves on every change, whether enabled or disabled.
-        SaveSettings();
+        SaveSettings(_configPath, _settings);
         Logger.LogMessage($"Advanced Mode: {_settings.EnableAdvancedMode}");
     }
 

@@ -126,3 +126,11 @@ public class StatusChangedEventArgs : EventArgs
         NewState = newState;
     }
 }
+
+public enum LauncherState
+{
+    Ready,
+    UpdatingGame,
+    UpdateFailed,
+    Playing
+}

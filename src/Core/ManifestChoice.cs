@@ -109,4 +109,12 @@ namespace QuareTia.Core
         /// </summary>
         public bool IsSuccess => ResultType == InstallResultType.Success;
     }
+
+    public enum InstallResultType
+    {
+        Success,
+        Failed,
+        SecurityViolation,
+        Cancelled
+    }
 }

@@ -205,10 +205,7 @@ public static class ManifestConverter
         var firstProfile = manifest.Profiles?.Launch?.OrderBy(l => l.Order).FirstOrDefault();
         if (firstProfile != null)
         {
-            // Only a null Text is mapped to "Unknown Server" here, unlike the blank check used
-            // elsewhere; a whitespace Text will not match, and the lookup falls back to the first
-            // server.
-            var primaryName = firstProfile.Text ?? "Unknown Server";
+            var primaryName = !string.IsNullOrWhiteSpace(firstProfile.Text) ? firstProfile.Text : "Unknown Server";
             return servers.FirstOrDefault(s => s.ServerName == primaryName) ?? servers.FirstOrDefault();
         }
 
