@@ -86,20 +86,29 @@ public partial class AboutWindow : Window
 
     private void Hyperlink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
     {
+        e.Handled = OpenUrl(e.Uri.AbsoluteUri);
+    }
+
+    /// <summary>
+    /// Opens the URL in the user's browser; also used by MainWindow's link buttons.
+    /// </summary>
+    internal static bool OpenUrl(string url)
+    {
         try
         {
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
             {
-                FileName = e.Uri.AbsoluteUri,
+                FileName = url,
                 UseShellExecute = true
             });
-            e.Handled = true;
+            return true;
         }
         catch (Exception ex)
         {
             Logger.LogException(ex);
-            MessageBox.Show($"Failed to open URL: {e.Uri.AbsoluteUri}", "Error", 
+            MessageBox.Show($"Failed to open URL: {url}", "Error", 
                       MessageBoxButton.OK, MessageBoxImage.Error);
+            return false;
         }
     }
 
