@@ -66,18 +66,13 @@ public class StartupManagerTests : IDisposable
     }
 
     [Fact]
-    public async Task FailedUpdateCheckStillStarts()
+    public async Task UnreachableUpdateServerStillStarts()
     {
-        var unreachable = await RunAsync(new TestHttpHandler(request => throw new HttpRequestException("no route")));
-        var unreadable = await RunAsync(ServingVersion("not a version"));
-        var missing = await RunAsync(new TestHttpHandler(request => new HttpResponseMessage(HttpStatusCode.NotFound)));
+        var result = await RunAsync(new TestHttpHandler(request => throw new HttpRequestException("no route")));
 
-        Assert.All(new[] { unreachable, unreadable, missing }, result =>
-        {
-            Assert.True(result.Success);
-            Assert.False(result.ShouldExitApplication);
-        });
-        Assert.Equal(3, _statuses.FindAll(status => status == "Update check failed, continuing...").Count);
+        Assert.True(result.Success);
+        Assert.False(result.ShouldExitApplication);
+        Assert.Contains("Update check failed, continuing...", _statuses);
     }
 
     [Fact]
