@@ -68,6 +68,12 @@ public class ManifestConverterTests
             Read("<launch order=\"1\">Main</launch><launch order=\"2\">Retired</launch>"), Url, "hash3");
         Assert.Equal(2, unchanged.ServersToUpdate.Count);
         Assert.False(unchanged.HasChanges);
+
+        var blanks = ManifestConverter.CreateServersFromManifest(Read("<launch order=\"1\"/><launch order=\"2\"/>"), Url, "hash1");
+        var fewer = ManifestConverter.UpdateServersFromManifest(blanks, Read("<launch exec=\"new.exe\"/>"), Url, "hash2");
+        Assert.Same(blanks[0], Assert.Single(fewer.ServersToUpdate));
+        Assert.Equal("new.exe", blanks[0].Exec);
+        Assert.Same(blanks[1], Assert.Single(fewer.ServersToRemove));
     }
 
     [Fact]

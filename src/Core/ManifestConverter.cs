@@ -82,18 +82,17 @@ public static class ManifestConverter
         var newProfilesInOrder = manifest.Profiles?.Launch?.OrderBy(l => l.Order).ToList() ?? new List<Launch>();
 
         // Create lookup dictionaries for efficient matching
-        var existingByName = serversFromThisManifest.ToDictionary(s => s.ServerName, s => s);
-        // ToDictionary throws ArgumentException on duplicate keys, so two profiles whose Text is
-        // equal, or two blank profiles that both map to "Unknown Server", make this method throw.
-        // The existingByName line above has the same rule for duplicate server names.
-        var newByName = newProfilesInOrder.ToDictionary(l => !string.IsNullOrWhiteSpace(l.Text) ? l.Text : "Unknown Server", l => l);
+        // Names may repeat (two blank profiles are both "Unknown Server"); servers of one name are
+        // matched in order to the profiles of that name.
+        var existingByName = serversFromThisManifest.GroupBy(s => s.ServerName).ToDictionary(g => g.Key, g => new Queue<Server>(g));
+        var newByName = newProfilesInOrder.ToLookup(l => !string.IsNullOrWhiteSpace(l.Text) ? l.Text : "Unknown Server");
 
         // Find servers that no longer exist in manifest (remove)
         foreach (var existingServer in serversFromThisManifest)
         {
-            // A server is listed for removal when its name no longer matches any profile; a
-            // renamed profile therefore shows up as one removal plus one addition.
-            if (!newByName.ContainsKey(existingServer.ServerName))
+            // A server is listed for removal when its name no longer matches a profile left over by
+            // the servers before it; a renamed profile therefore shows up as one removal plus one addition.
+            if (existingByName[existingServer.ServerName].TakeWhile(s => s != existingServer).Count() >= newByName[existingServer.ServerName].Count())
             {
                 result.ServersToRemove.Add(existingServer);
             }
@@ -106,7 +105,7 @@ public static class ManifestConverter
 
             // Matched servers are changed in place, so the caller's existing Server objects are
             // already updated before the caller reads the result.
-            if (existingByName.TryGetValue(profileName, out var existingServer))
+            if (existingByName.TryGetValue(profileName, out var matches) && matches.TryDequeue(out var existingServer))
             {
                 // Update existing server with new manifest data
                 UpdateServerFromLaunch(existingServer, newProfile, manifest, newManifestHash);
