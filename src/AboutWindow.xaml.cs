@@ -124,12 +124,10 @@ public partial class AboutWindow : Window
         // Show information message when advanced mode gets enabled
         if (_settings.EnableAdvancedMode && !wasEnabled)
         {
-            // Used only in the message text here.
-            int maxClients = 4;
             MessageBox.Show(
                 "Advanced Mode allows you to launch multiple game clients simultaneously.\n\n" +
                 "When you launch a game client, a '+' button will appear next to the Play button. " +
-                $"Click the '+' button to launch additional clients (maximum {maxClients} total).\n\n" +
+                $"Click the '+' button to launch additional clients (maximum {MainWindow.MaxClients} total).\n\n" +
                 "All additional clients will use the same server configuration as the first client.",
                 "Advanced Mode Enabled",
                 MessageBoxButton.OK,

@@ -17,9 +17,9 @@ namespace QuareTia;
 public partial class MainWindow : Window
 {
     /// <summary>
-    /// The most game clients that run at once in advanced mode, as AboutWindow's message says.
+    /// The most game clients that run at once in advanced mode; AboutWindow's message names it.
     /// </summary>
-    private const int MaxClients = 4;
+    internal const int MaxClients = 4;
 
     private readonly string _configPath = Path.Combine(StartupManager.DataFolder, "config.xml");
     private readonly Settings _settings;
